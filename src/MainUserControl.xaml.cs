@@ -197,8 +197,7 @@ namespace slake
 				}
 			}
 
-			// Rooms above 7 are dark unless the lit lantern (38) is carried or lies here; object
-			// 28 is not checked here, unlike in move_dir.
+			// Rooms above 7 are dark unless the lit lantern (38) is carried or lies here.
 			if ((cp > 7) && (ob[38].room != 22) && (ob[38].room != cp))
 			{
 				szRoomDescription = "It's too dark to see!";
@@ -751,9 +750,9 @@ namespace slake
 		{
 			if (p[cp].exit[direc] == 0)
 			{
-				// Walking into a missing exit in a dark room kills the player; without light the
-				// only cover is the sulfur powder (28) lying in this room.
-				if ((cp > 7) && (ob[38].room != 22) && (ob[28].room != cp))
+				// Walking into a missing exit in a dark room kills the player; the room is lit when
+				// the lit lantern (38) is carried or lies here, as in show_room.
+				if ((cp > 7) && (ob[38].room != 22) && (ob[38].room != cp))
 				{
 					szActionDescription += "You fell and broke your neck!  You're dead!\n";
 					adventure_over();
@@ -783,8 +782,7 @@ namespace slake
 
 		/// <summary>
 		/// Turns a noun into an object index. Where one word can mean several objects, the version
-		/// in the given room wins, and otherwise a fixed default is used. SWOR looks at cp instead
-		/// of room, so it ignores the room passed in.
+		/// in the given room wins, and otherwise a fixed default is used.
 		/// </summary>
 		int MapNounToObject(NounType noun, int room)
 		{
@@ -853,7 +851,7 @@ namespace slake
 				case NounType.RUBY:
 					return 22;
 				case NounType.SWOR:
-					return (ob[39].room == cp) ? 39 : 23;
+					return (ob[39].room == room) ? 39 : 23;
 				case NounType.CANT:
 					return (ob[24].room == room) ? 24 : 25;
 				case NounType.BONE:
@@ -1557,7 +1555,7 @@ namespace slake
 			else if (noun == NounType.BONE || noun == NounType.RIB)
 			{
 				if (ob[1].room != cp)
-					szActionDescription += "There's no " + verb_str + " here to " + noun_str + ".\n";
+					szActionDescription += "There's no " + noun_str + " here to " + verb_str + ".\n";
 				else
 				{
 					if (ob[26].room != 0)
@@ -1627,6 +1625,7 @@ namespace slake
 			{
 				textBox1.Visibility = System.Windows.Visibility.Visible;
 				textBox1.Focus();
+				adventureIsOver = false;
 				if (owner != null)
 					owner.EnableSaveGameMenuItem(true);
 			}
