@@ -1412,6 +1412,7 @@ namespace slake
 				else
 				{
 					szActionDescription += "Ok, it's refilled.\n";
+					ob[30].room = 0;
 					turnsRemaining = 100;
 				}
 			}
@@ -1689,6 +1690,7 @@ namespace slake
 			catch (Exception e)
 			{
 				szActionDescription += "Error reading \"" + szFileName + "\":\n" + e.Message + "\n";
+				LoadFile.Close();
 				adventure_over();
 			}
 			return false;
