@@ -612,16 +612,16 @@ namespace slake
 
 			if (noun_str != string.Empty)
 			{
-				string szNoun5 = noun_str;
-				if (szNoun5.Length > 4)
-					szNoun5 = szNoun5.Substring(0, 4);
-				szNoun5 = szNoun5.ToUpper();
+				string szNoun4 = noun_str;
+				if (szNoun4.Length > 4)
+					szNoun4 = szNoun4.Substring(0, 4);
+				szNoun4 = szNoun4.ToUpper();
 
 				NounType nt = NounType.none;
 				// szNoun is indexed by (int)NounType, so the two lists must keep the same order.
 				// NounType.last must equal szNoun.Length, which is 53.
 				++nt;
-				while (nt < NounType.last && szNoun5 != szNoun[(int)nt])
+				while (nt < NounType.last && szNoun4 != szNoun[(int)nt])
 					++nt;
 				if (nt < NounType.last)
 					noun = nt;
