@@ -509,7 +509,7 @@ namespace slake
 				"SAVE",
 				"P"
 			};
-			string[] szNoun = new string[53]{
+			string[] szNoun = new string[(int)NounType.last]{
 				"",
 				"NORT",
 				"SOUT",
@@ -619,7 +619,6 @@ namespace slake
 
 				NounType nt = NounType.none;
 				// szNoun is indexed by (int)NounType, so the two lists must keep the same order.
-				// NounType.last must equal szNoun.Length, which is 53.
 				++nt;
 				while (nt < NounType.last && szNoun4 != szNoun[(int)nt])
 					++nt;
